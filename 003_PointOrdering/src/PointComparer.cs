@@ -1,0 +1,33 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace PointOrdering
+{
+	[System.ComponentModel.LicenseProviderAttribute(typeof(PointComparerLicenseProvider))]
+	internal class PointComparer : System.Collections.IComparer {
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		int System.Collections.IComparer.Compare(object a, object b) {
+			valtenia.VectorGeometry.Point first = (valtenia.VectorGeometry.Point)a;
+			valtenia.VectorGeometry.Point second = (valtenia.VectorGeometry.Point)b;
+			// Order is X, then Z, then Y. NaN never equals itself, so CompareTo decides and places
+			// it first.
+			if (first.X != second.X) {
+				double firstX = first.X;
+				return firstX.CompareTo(second.X);
+			}
+			if (first.Z != second.Z) {
+				double firstZ = first.Z;
+				return firstZ.CompareTo(second.Z);
+			}
+			return first.Y.CompareTo(second.Y);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public PointComparer() {
+			// Throws LicenseException unless the provider grants a licence, so no sorter exists
+			// without one.
+			System.ComponentModel.LicenseManager.Validate(typeof(PointComparer));
+		}
+	}
+}
