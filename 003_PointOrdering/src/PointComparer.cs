@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace PointOrdering
 {
 	[System.ComponentModel.LicenseProviderAttribute(typeof(PointComparerLicenseProvider))]
-	internal class PointComparer : System.Collections.IComparer {
+	internal class PointComparer : System.Collections.IComparer, IComparer<valtenia.VectorGeometry.Point> {
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		int System.Collections.IComparer.Compare(object a, object b) {
 			valtenia.VectorGeometry.Point first = (valtenia.VectorGeometry.Point)a;
@@ -21,6 +21,11 @@ namespace PointOrdering
 				return firstZ.CompareTo(second.Z);
 			}
 			return first.Y.CompareTo(second.Y);
+		}
+
+		// The same order for the typed callers, such as List<Point>.BinarySearch.
+		int IComparer<valtenia.VectorGeometry.Point>.Compare(valtenia.VectorGeometry.Point a, valtenia.VectorGeometry.Point b) {
+			return ((System.Collections.IComparer)this).Compare(a, b);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -202,8 +202,8 @@ namespace App.Geometry
 					return EdgeAB();
 
 				default:
-					throw new ArgumentException(YobpMH7AqovArtIVAM.dEOlFr479CKHbgSEWg.BWPk8tGMg(800),
-						YobpMH7AqovArtIVAM.dEOlFr479CKHbgSEWg.BWPk8tGMg(880));
+					throw new ArgumentException(ErrorMessages.StringTable.Get(800),
+						ErrorMessages.StringTable.Get(880));
 			}
 		}
 

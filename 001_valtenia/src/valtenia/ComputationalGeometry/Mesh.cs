@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using PointOrdering;
 using valtenia.VectorGeometry;
 
 #endregion

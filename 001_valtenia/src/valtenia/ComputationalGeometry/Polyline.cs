@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using cVector = valtenia.VectorGeometry.Vector3d;
+using RayCrossingCounter = App.Visibility.Ray;
 
 using System.ComponentModel;
 
@@ -50,8 +51,8 @@ namespace valtenia.ComputationalGeometry {
             // Ray casting along +X: an odd number of crossings means inside.
             RayCrossingCounter ray = new RayCrossingCounter(p, new cVector(1, 0, 0));
             for (int i = 0; i < Count; i++) {
-                double r = ray.Dist(this[i]);
-                // Dist result 1 counts a crossing and 2 ends the test with false; 0 either puts p
+                double r = ray.ReachDistance(this[i]);
+                // ReachDistance result 1 counts a crossing and 2 ends the test with false; 0 either puts p
                 // on the edge or forces a new ray.
                 if (r == 1) {
                     intersections++;
@@ -99,7 +100,7 @@ namespace valtenia.ComputationalGeometry {
                 int badRays = 0;
                 RayCrossingCounter ray = new RayCrossingCounter(p, new cVector(1, 0, 0));
                 for (int i = 0; i < Count; i++) {
-                    double r = ray.Dist(this[i]);
+                    double r = ray.ReachDistance(this[i]);
                     if (r == 1) {
                         intersections++;
                     }
@@ -132,7 +133,7 @@ namespace valtenia.ComputationalGeometry {
                 int badRays = 0;
                 RayCrossingCounter ray = new RayCrossingCounter(p, new cVector(1, 0, 0));
                 for (int i = 0; i < polyline.Count; i++) {
-                    double r = ray.Dist(polyline[i]);
+                    double r = ray.ReachDistance(polyline[i]);
                     if (r == 1) {
                         intersections++;
                     }

@@ -1,0 +1,41 @@
+using System.IO;
+using valtenia.ComputationalGeometry;
+using Xunit;
+
+namespace valtenia.Tests
+{
+    public class OFFReaderTests
+    {
+        /// <summary>
+        /// The cube of OFFReader's doc comment.
+        /// </summary>
+        internal const string Cube = "OFF\n# cube.off\n# A cube\n8 6 12\n"
+            + " 1.0  0.0  1.414\n 0.0  1.0  1.414\n-1.0  0.0  1.414\n 0.0 -1.0  1.414\n"
+            + " 1.0  0.0 -1.414\n 0.0  1.0 -1.414\n-1.0  0.0 -1.414\n 0.0 -1.0 -1.414\n"
+            + "4  0 1 2 3\n4  7 6 5 4\n4  0 4 5 1\n4  1 5 6 2\n4  2 6 7 3\n4  3 7 4 0\n";
+
+        internal static string WriteTemp(string text)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public void TheExamplesPathReadsTheCubeIntoAClosedMesh()
+        {
+            OFFReader reader = new OFFReader();
+            reader.Read(WriteTemp(Cube));
+            Assert.Equal(6, reader.NumberOfValidFaces);
+            Assert.Equal(12, reader.Triangles.Count);
+
+            Mesh mesh = new Mesh();
+            mesh.BuildMesh(reader.Triangles, 6, false);
+            Assert.Equal(8, mesh.GetActiveMeshVertices().Count);
+            Assert.Equal(12, mesh.MeshTriangles.Count);
+            Assert.Equal(18, mesh.MeshEdges.Count);
+            Assert.Empty(mesh.GetMeshBoundaryEdges());
+            Assert.Equal(2, mesh.EulerCharacteristic());
+        }
+    }
+}
