@@ -720,8 +720,9 @@ namespace valtenia.ComputationalGeometry
                 maxCurvatureEnd = Math.Max(maxCurvatureEnd, localMinimalCurvature);
             }
 
-            // Compare which one minimises the error most when being collapsed
-            if (maxCurvatureStart > maxCurvatureEnd)
+            // Compare which one minimises the error most when being collapsed: the vertex of
+            // smaller curvature is the one deleted.
+            if (maxCurvatureStart < maxCurvatureEnd)
             {
                 edge.Direction = MeshEdge.CollapseDirection.ToEndPoint;
                 edge.CollapseCost = edgeLength * maxCurvatureStart;
