@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using valtenia.ComputationalGeometry;
 using Xunit;
@@ -36,6 +37,23 @@ namespace valtenia.Tests
             Assert.Equal(18, mesh.MeshEdges.Count);
             Assert.Empty(mesh.GetMeshBoundaryEdges());
             Assert.Equal(2, mesh.EulerCharacteristic());
+        }
+
+        [Fact]
+        public void AFaceOfMoreThanFourVerticesIsCountedAsDegenerate()
+        {
+            OFFReader reader = new OFFReader();
+            reader.Read(WriteTemp("OFF\n5 2 0\n0 0 0\n1 0 0\n1 1 0\n0 1 0\n-1 1 0\n3 0 1 2\n5 0 1 2 3 4\n"));
+
+            Assert.Equal(1, reader.NumberOfValidFaces);
+            Assert.Equal(1, reader.NumberOfDegenerateFaces);
+            Assert.Single(reader.Triangles);
+        }
+
+        [Fact]
+        public void AFileThatDoesNotBeginWithOffIsRefused()
+        {
+            Assert.Throws<Exception>(() => new OFFReader().Read(WriteTemp("PLY\n3 1 0\n")));
         }
     }
 }

@@ -394,9 +394,8 @@ namespace valtenia.ComputationalGeometry {
                         B = target[0];
                         IsValid = validBit[0];
                         break;
-                    // Take 0x7C00, which sets bits 10–14. RGB gives R=0, G=0, B=31 and IsValid
-                    // false. BGR gives R=31, G=0, B=0 and IsValid true, because bit 15 is read
-                    // inverted here.
+                    // Take 0x7C00, which sets bits 10–14. RGB gives R=0, G=0, B=31 and BGR gives
+                    // R=31, G=0, B=0; both give IsValid false, as bit 15 is clear.
                     case ColorEncoding.BGR:
                         bBits.CopyTo(target, 0);
                         R = target[0];
@@ -404,7 +403,7 @@ namespace valtenia.ComputationalGeometry {
                         G = target[0];
                         rBits.CopyTo(target, 0);
                         B = target[0];
-                        IsValid = !validBit[0];
+                        IsValid = validBit[0];
                         break;
                 }
             }
