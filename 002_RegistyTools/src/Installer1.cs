@@ -98,8 +98,8 @@ namespace RegistyTools
 
 
         /// <summary>
-        /// Each entry is matched as a substring of a release key name, so a release key is accepted
-        /// when its name contains any of these strings, including the trailing colon.
+        /// Each entry is matched as a substring of a release key name, ignoring case, so a release key
+        /// is accepted when its name contains any of these strings, including the trailing colon.
         /// </summary>
         private static string[] supportedVersions = new string[]
             {
@@ -182,7 +182,7 @@ namespace RegistyTools
         private static bool IsSupportedVersion(string registryKey)
         {
             for (int i = 0; i < supportedVersions.Length; i++)
-                if (registryKey.Contains(supportedVersions[i]))
+                if (registryKey.IndexOf(supportedVersions[i], StringComparison.OrdinalIgnoreCase) >= 0)
                     return true;
 
             return false;
