@@ -3,6 +3,10 @@ using System.IO;
 using valtenia.ComputationalGeometry;
 using Xunit;
 
+// The epsilons of valtenia.VectorGeometry.Global are one setting for the process, which BuildMesh
+// and the tests suspend and resume, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace valtenia.Tests
 {
     public class OFFReaderTests
