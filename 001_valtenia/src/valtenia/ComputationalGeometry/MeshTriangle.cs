@@ -97,10 +97,5 @@ namespace valtenia.ComputationalGeometry
             int[] sorted = SortedIndices();
             return (sorted[0] * 397 ^ sorted[1]) * 397 ^ sorted[2];
         }
-
-        public override string ToString()
-        {
-            return "MeshTriangle(" + _meshVertexIndices[0] + ", " + _meshVertexIndices[1] + ", " + _meshVertexIndices[2] + ")";
-        }
     }
 }

@@ -127,10 +127,5 @@ namespace valtenia.VectorGeometry
             if (result != 0) return result;
             return a.Z.CompareTo(b.Z);
         }
-
-        public override string ToString()
-        {
-            return _startPoint + " - " + _endPoint;
-        }
     }
 }

@@ -10,6 +10,9 @@ namespace valtenia.VectorGeometry
     {
         #region Data member
         private static double _absoluteEpsilon = 1e-9;
+        /// <summary>
+        /// Two coordinates whose difference is below this share of the larger are equal too.
+        /// </summary>
         private static double _relativeEpsilon = 1e-9;
         /// <summary>
         /// The epsilons in force before each SuspendEpsilon, the latest on top.
@@ -24,14 +27,6 @@ namespace valtenia.VectorGeometry
         public static double AbsoluteEpsilon
         {
             get { return _absoluteEpsilon; }
-        }
-
-        /// <summary>
-        /// Two coordinates whose difference is below this share of the larger are equal.
-        /// </summary>
-        public static double RelativeEpsilon
-        {
-            get { return _relativeEpsilon; }
         }
         #endregion
 

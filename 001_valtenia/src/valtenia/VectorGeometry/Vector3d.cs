@@ -106,6 +106,9 @@ namespace valtenia.VectorGeometry
         }
 
         #region Operators
+        /// <summary>
+        /// Compares the vectors as the points they lead to from the origin.
+        /// </summary>
         public static bool operator ==(Vector3d left, Vector3d right)
         {
             if (left as object == right as object)
@@ -114,7 +117,7 @@ namespace valtenia.VectorGeometry
             if (left as object == null || right as object == null)
                 return false;
 
-            return Global.AreEqual(left._x, right._x) && Global.AreEqual(left._y, right._y) && Global.AreEqual(left._z, right._z);
+            return left.ToPoint() == right.ToPoint();
         }
 
         public static bool operator !=(Vector3d left, Vector3d right)
