@@ -52,8 +52,8 @@ namespace valtenia.ComputationalGeometry {
             RayCrossingCounter ray = new RayCrossingCounter(p, new cVector(1, 0, 0));
             for (int i = 0; i < Count; i++) {
                 double r = ray.ReachDistance(this[i]);
-                // ReachDistance result 1 counts a crossing and 2 ends the test with false; 0 either puts p
-                // on the edge or forces a new ray.
+                // ReachDistance result 1 counts a crossing and 2 ends the test with false; 0 either
+                // puts p on the edge or forces a new ray.
                 if (r == 1) {
                     intersections++;
                 }
