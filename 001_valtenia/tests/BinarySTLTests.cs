@@ -28,7 +28,8 @@ namespace valtenia.Tests
             string path = Path.GetTempFileName();
             using (BinaryWriter w = new BinaryWriter(File.Create(path)))
             {
-                w.Write(Encoding.ASCII.GetBytes("COLORED by hand".PadRight(80)));
+                // é takes two bytes in UTF-8, so these 79 characters fill the 80 bytes.
+                w.Write(Encoding.UTF8.GetBytes("COLORED by hand, café".PadRight(79)));
                 w.Write(2u);
                 WriteFacet(w, new float[] { 0, 0, 1 }, new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, 0x801F);
                 WriteFacet(w, new float[] { 1, 0, 0 }, new float[] { -1, 0, 0, 1, 0, 0, 0, 1, 0 }, 0);
@@ -101,6 +102,7 @@ namespace valtenia.Tests
             Assert.Equal(1, written.NumberOfDegenerateTriangles);
             Assert.Equal(1, written.NumberOfTrianglesWritten);
             Assert.Equal(80 + 4 + 50, new FileInfo(path).Length);
+            Assert.Equal(1u, BitConverter.ToUInt32(File.ReadAllBytes(path), 80));
         }
     }
 }

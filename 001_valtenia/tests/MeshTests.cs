@@ -78,6 +78,11 @@ namespace valtenia.Tests
                 Assert.False(mesh.MeshVertices[IndexOf(mesh, p)].IsDisposed);
             }
             Assert.Equal(16, mesh.GetMeshBoundaryEdges().Count);
+
+            // Once every edge touches a boundary vertex, none can go and the reduction stops short.
+            mesh.ReduceMesh(1, true);
+            Assert.True(mesh.MeshTriangles.Count > 1);
+            Assert.Equal(16, mesh.GetMeshBoundaryEdges().Count);
         }
 
         [Fact]

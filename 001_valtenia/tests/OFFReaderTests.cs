@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using valtenia.ComputationalGeometry;
 using Xunit;
 
@@ -30,9 +32,14 @@ namespace valtenia.Tests
         public void TheExamplesPathReadsTheCubeIntoAClosedMesh()
         {
             OFFReader reader = new OFFReader();
-            reader.Read(WriteTemp(Cube));
+            // The file's decimal points hold in a culture whose decimal separator is a comma.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { reader.Read(WriteTemp(Cube)); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
             Assert.Equal(6, reader.NumberOfValidFaces);
             Assert.Equal(12, reader.Triangles.Count);
+            Assert.Equal(1.414, reader.Triangles[0].Vertex1.Z);
 
             Mesh mesh = new Mesh();
             mesh.BuildMesh(reader.Triangles, 6, false);

@@ -5,6 +5,7 @@ namespace valtenia.ComputationalGeometry {
     using System.ComponentModel;
     using System.IO;
     using System.Runtime.CompilerServices;
+    using System.Text;
     using valtenia.VectorGeometry;
 
     // Class for IO with the Binary STL File format. The STL file format is the 
@@ -42,8 +43,8 @@ namespace valtenia.ComputationalGeometry {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Read(string fileName)
         {
-            // open file
-            using (BinaryReader r = new BinaryReader(File.Open(fileName, FileMode.Open)))
+            // open file; ASCII takes the header as 80 characters from 80 bytes, whatever they are
+            using (BinaryReader r = new BinaryReader(File.Open(fileName, FileMode.Open, FileAccess.Read), Encoding.ASCII))
             {
                 // read the header
                 StlHeader h = new StlHeader(r.ReadChars(80));
@@ -202,8 +203,12 @@ namespace valtenia.ComputationalGeometry {
 
                         NumberOfTrianglesWritten++;
                     }
-                    catch { NumberOfDegenerateTriangles++; }
+                    catch { NumberOfDegenerateTriangles++; numTriangles--; }
                 }
+
+                // The facets left out are taken off the count in the header.
+                b.Seek(80, SeekOrigin.Begin);
+                b.Write(numTriangles);
             }
         }
 

@@ -113,10 +113,10 @@ namespace valtenia.ComputationalGeometry
                 double env_xmax = triangle.MaximumX;
                 double env_ymin = triangle.MinimumY;
                 double env_ymax = triangle.MaximumY;
-                // The upper key sits at (env_xmax, env_ymin) in MinX, then MinY order. Edges from
+                // The upper key sits at (env_xmax, env_ymax) in MinX, then MinY order. Edges from
                 // upperBound onward start to the right of the triangle's box, or at its right edge
-                // below its bottom, so the loop never visits them.
-                BoundedEdge preparedSearchEdgeOne = new BoundedEdge(new Edge(new Point(env_xmax, env_ymin, 0), new Point(env_xmax + 1, env_ymin, 0)));
+                // above its top, so the loop never visits them.
+                BoundedEdge preparedSearchEdgeOne = new BoundedEdge(new Edge(new Point(env_xmax, env_ymax, 0), new Point(env_xmax + 1, env_ymax, 0)));
                 int upperBound = preparedEdges.BinarySearch(preparedSearchEdgeOne, new MinXYComparer());
                 // BinarySearch returns the bitwise complement of the insertion index when no equal
                 // element exists, so ~ turns a miss into the first index that sorts after the key.

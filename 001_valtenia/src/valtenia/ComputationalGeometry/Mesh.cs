@@ -501,6 +501,10 @@ namespace valtenia.ComputationalGeometry
                     }
                 }
 
+                // When every remaining edge touches a preserved vertex, none can go and the
+                // reduction stops short of the count.
+                if (edgeToCollapse == null)
+                    break;
                 // CollapseEdge refreshes the costs of edges around the collapse, so the next scan
                 // sees updated values.
                 CollapseEdge(edgeToCollapse, edgeToCollapse.Direction);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using valtenia.VectorGeometry;
@@ -82,9 +83,9 @@ OFF
                         }
                         else if ((row >=2)&&(row<(NumberOfPoints+2)))                  // Read all points first, then the faces.
                         {
-                            double x = Convert.ToDouble(temp[0]);
-                            double y = Convert.ToDouble(temp[1]);
-                            double z = Convert.ToDouble(temp[2]);
+                            double x = Convert.ToDouble(temp[0], CultureInfo.InvariantCulture);
+                            double y = Convert.ToDouble(temp[1], CultureInfo.InvariantCulture);
+                            double z = Convert.ToDouble(temp[2], CultureInfo.InvariantCulture);
                             vertices.Add(new Point(x, y, z));
                         }
                         else if((row >= (NumberOfPoints + 2))&&(row<(NumberOfPoints+NumberOfFaces+2)))
@@ -104,8 +105,8 @@ OFF
                     }
                 }
             }   // End of using.
-            // Counters are reset on each call, but Triangles is not, so calling Read again appends
-            // to the triangles already held.
+            // Triangles and counters are reset on each call, so they describe the last file read.
+            Triangles = new List<Triangle>();
             NumberOfValidFaces = 0;
             NumberOfDegenerateFaces = 0;
             for (int i = 0; i < tempFaces.Count; i++)

@@ -211,7 +211,7 @@ namespace valtenia.ComputationalGeometry
             // test is qx minus the edge's x at height qy; a positive value means the crossing lies
             // to the left of the start point.
             double test = qx - p1x - ((m_red / m_blue) * (qy - p1y));
-            if (test < 1e-9)
+            if (Math.Abs(test) < 1e-9)
             {
                 isStartOrEndPoint = true;
             }
