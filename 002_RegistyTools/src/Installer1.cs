@@ -152,8 +152,10 @@ namespace RegistyTools
                     for (int j = 0; j < versionKeyNames.Length; j++)
                         if (IsSupportedVersion(versionKeyNames[j]))
                             productKeys.Add(productKey.OpenSubKey(versionKeyNames[j], writable));
+                    productKey.Close();
                 }
 
+                currentUserKey.Close();
                 return productKeys;
             }
             catch(Exception e)
@@ -175,6 +177,7 @@ namespace RegistyTools
 
             RegistryKey rKey = Registry.CurrentUser.OpenSubKey(key);
             if (rKey == null) return false;
+            rKey.Close();
             return true;
 
         }
