@@ -128,11 +128,11 @@ namespace App.Geometry
 
 			// Taking the absolute value of the dot product folds every angle into 0 to pi/2, so an
 			// obtuse angle counts as its supplement; the result is in radians.
-			double anglAXYZ = Math.Acos(Math.Abs(dotXY) / Math.Sqrt(lenXSqd * lenYSqd));
-			double anglAXZY = Math.Acos(Math.Abs(dotXZ) / Math.Sqrt(lenXSqd * lenZSqd));
-			double anglAYZX = Math.Acos(Math.Abs(dotYZ) / Math.Sqrt(lenYSqd * lenZSqd));
+			double angleXY = Math.Acos(Math.Abs(dotXY) / Math.Sqrt(lenXSqd * lenYSqd));
+			double angleXZ = Math.Acos(Math.Abs(dotXZ) / Math.Sqrt(lenXSqd * lenZSqd));
+			double angleYZ = Math.Acos(Math.Abs(dotYZ) / Math.Sqrt(lenYSqd * lenZSqd));
 
-			return Math.Min(anglAXYZ, Math.Min(anglAXZY, anglAYZX));
+			return Math.Min(angleXY, Math.Min(angleXZ, angleYZ));
 		}
 
 		/// <summary>
@@ -147,12 +147,12 @@ namespace App.Geometry
 			double y2 = ThirdVertex().Y - FirstVertex().Y;
 			double x3 = ThirdVertex().X - SecondVertex().X;
 			double y3 = ThirdVertex().Y - SecondVertex().Y;
-			// These are side lengths, not dot products, despite the names; only X and Y are used.
-			double dotXY = Math.Sqrt(x1 * x1 + y1 * y1);
-			double dotXZ = Math.Sqrt(x2 * x2 + y2 * y2);
-			double dotYZ = Math.Sqrt(x3 * x3 + y3 * y3);
+			// Only X and Y are used.
+			double lengthX = Math.Sqrt(x1 * x1 + y1 * y1);
+			double lengthY = Math.Sqrt(x2 * x2 + y2 * y2);
+			double lengthZ = Math.Sqrt(x3 * x3 + y3 * y3);
 
-			return Math.Max(dotXY, Math.Max(dotXZ, dotYZ));
+			return Math.Max(lengthX, Math.Max(lengthY, lengthZ));
 		}
 
 		/// <summary>
@@ -229,76 +229,54 @@ namespace App.Geometry
 			double x = 0.5 * numerator1 * denomInv;
 			double y = -0.5 * numerator2 * denomInv;
 			// The center is found in the XY plane only, so Z is always 0.
-			Point originalCenter = new Point(x, y, 0);
-
-			return originalCenter;
+			return new Point(x, y, 0);
 		}
 
-		internal bool SharesVertexWith(TriangleShape flowTriangle)
+		internal bool SharesVertexWith(TriangleShape otherTriangle)
 		{
 			// Vertices count as shared when X and Y match exactly; Z is ignored and no tolerance
 			// is applied.
-			if (FirstVertex().X == flowTriangle.FirstVertex().X && FirstVertex().Y == flowTriangle.FirstVertex().Y)
+			if (FirstVertex().X == otherTriangle.FirstVertex().X && FirstVertex().Y == otherTriangle.FirstVertex().Y)
 			{
 				return true;
 			}
 
-			if (FirstVertex().X == flowTriangle.SecondVertex().X && FirstVertex().Y == flowTriangle.SecondVertex().Y)
+			if (FirstVertex().X == otherTriangle.SecondVertex().X && FirstVertex().Y == otherTriangle.SecondVertex().Y)
 			{
 				return true;
 			}
 
-			if (FirstVertex().X == flowTriangle.ThirdVertex().X && FirstVertex().Y == flowTriangle.ThirdVertex().Y)
+			if (FirstVertex().X == otherTriangle.ThirdVertex().X && FirstVertex().Y == otherTriangle.ThirdVertex().Y)
 			{
 				return true;
 			}
 
-			if (SecondVertex().X == flowTriangle.FirstVertex().X && SecondVertex().Y == flowTriangle.FirstVertex().Y)
+			if (SecondVertex().X == otherTriangle.FirstVertex().X && SecondVertex().Y == otherTriangle.FirstVertex().Y)
 			{
 				return true;
 			}
 
-			if (SecondVertex().X == flowTriangle.SecondVertex().X && SecondVertex().Y == flowTriangle.SecondVertex().Y)
+			if (SecondVertex().X == otherTriangle.SecondVertex().X && SecondVertex().Y == otherTriangle.SecondVertex().Y)
 			{
 				return true;
 			}
 
-			if (SecondVertex().X == flowTriangle.ThirdVertex().X && SecondVertex().Y == flowTriangle.ThirdVertex().Y)
+			if (SecondVertex().X == otherTriangle.ThirdVertex().X && SecondVertex().Y == otherTriangle.ThirdVertex().Y)
 			{
 				return true;
 			}
 
-			if (ThirdVertex().X == flowTriangle.FirstVertex().X && ThirdVertex().Y == flowTriangle.FirstVertex().Y)
+			if (ThirdVertex().X == otherTriangle.FirstVertex().X && ThirdVertex().Y == otherTriangle.FirstVertex().Y)
 			{
 				return true;
 			}
 
-			if (ThirdVertex().X == flowTriangle.SecondVertex().X && ThirdVertex().Y == flowTriangle.SecondVertex().Y)
+			if (ThirdVertex().X == otherTriangle.SecondVertex().X && ThirdVertex().Y == otherTriangle.SecondVertex().Y)
 			{
 				return true;
 			}
 
-			if (ThirdVertex().X == flowTriangle.ThirdVertex().X && ThirdVertex().Y == flowTriangle.ThirdVertex().Y)
-			{
-				return true;
-			}
-
-			return false;
-		}
-
-		internal bool HasVertex(Point Point)
-		{
-			if (FirstVertex().X == Point.X && FirstVertex().Y == Point.Y)
-			{
-				return true;
-			}
-
-			if (SecondVertex().X == Point.X && SecondVertex().Y == Point.Y)
-			{
-				return true;
-			}
-
-			if (ThirdVertex().X == Point.X && ThirdVertex().Y == Point.Y)
+			if (ThirdVertex().X == otherTriangle.ThirdVertex().X && ThirdVertex().Y == otherTriangle.ThirdVertex().Y)
 			{
 				return true;
 			}
@@ -306,19 +284,39 @@ namespace App.Geometry
 			return false;
 		}
 
-		internal int VertexIndexOf(Point Point)
+		internal bool HasVertex(Point point)
 		{
-			if (FirstVertex().X == Point.X && FirstVertex().Y == Point.Y)
+			if (FirstVertex().X == point.X && FirstVertex().Y == point.Y)
+			{
+				return true;
+			}
+
+			if (SecondVertex().X == point.X && SecondVertex().Y == point.Y)
+			{
+				return true;
+			}
+
+			if (ThirdVertex().X == point.X && ThirdVertex().Y == point.Y)
+			{
+				return true;
+			}
+
+			return false;
+		}
+
+		internal int VertexIndexOf(Point point)
+		{
+			if (FirstVertex().X == point.X && FirstVertex().Y == point.Y)
 			{
 				return 1;
 			}
 
-			if (SecondVertex().X == Point.X && SecondVertex().Y == Point.Y)
+			if (SecondVertex().X == point.X && SecondVertex().Y == point.Y)
 			{
 				return 2;
 			}
 
-			if (ThirdVertex().X == Point.X && ThirdVertex().Y == Point.Y)
+			if (ThirdVertex().X == point.X && ThirdVertex().Y == point.Y)
 			{
 				return 3;
 			}

@@ -56,12 +56,12 @@ namespace App.Visibility
 
 		internal Point IntersectionPoint(Edge edge)
 		{
-			double vxx = origin.X;
-			double vyy = origin.Y;
+			double originX = origin.X;
+			double originY = origin.Y;
 			// The second point is placed 1000 direction-lengths along the ray; t1 is measured in
 			// those units, and t1 < 0 rejects hits behind the origin.
-			double vzz = vxx + 1000 * direction.X;
-			double vww = vyy + 1000 * direction.Y;
+			double secondX = originX + 1000 * direction.X;
+			double secondY = originY + 1000 * direction.Y;
 
 			double startX = edge.StartPoint.X;
 			double startY = edge.StartPoint.Y;
@@ -69,13 +69,13 @@ namespace App.Visibility
 			double endY = edge.EndPoint.Y;
 
 			double x1 = endX - startX;
-			double y1 = vyy - startY;
+			double y1 = originY - startY;
 
 			double x2 = endY - startY;
-			double y2 = vxx - startX;
+			double y2 = originX - startX;
 
-			double x3 = vzz - vxx;
-			double y3 = vww - vyy;
+			double x3 = secondX - originX;
+			double y3 = secondY - originY;
 
 			double denominator = x2 * x3 - x1 * y3;
 			// A near-zero denominator means the ray and the edge are parallel, so no single
@@ -101,8 +101,8 @@ namespace App.Visibility
 				return null;
 			}
 
-			double xCross = vxx + t1 * x3;
-			double yCross = vyy + t1 * y3;
+			double xCross = originX + t1 * x3;
+			double yCross = originY + t1 * y3;
 			return new Point(xCross, yCross, 0);
 		}
 
@@ -110,10 +110,10 @@ namespace App.Visibility
 		{
 			is_On_Edge = false;
 
-			double vxx = origin.X;
-			double vyy = origin.Y;
-			double vzz = vxx + direction.X;
-			double vww = vyy + direction.Y;
+			double originX = origin.X;
+			double originY = origin.Y;
+			double secondX = originX + direction.X;
+			double secondY = originY + direction.Y;
 
 			double startX = edge.StartPoint.X;
 			double startY = edge.StartPoint.Y;
@@ -122,13 +122,13 @@ namespace App.Visibility
 			
 			// if vector crosses segment endpoint.
 			int orientation1 = Math.Sign(valtenia.ComputationalGeometry.
-				Predicate.Orient2d_exact(new Point(vxx, vyy, 0), new Point(vzz, vww, 0), new Point(startX, startY, 0)));
+				Predicate.Orient2d_exact(new Point(originX, originY, 0), new Point(secondX, secondY, 0), new Point(startX, startY, 0)));
 			// An endpoint that lies on the ray's supporting line is reported through is_On_Edge,
 			// but the test below still continues.
 			if (orientation1 == 0) { is_On_Edge = true; }
 
 			int orientation2 = Math.Sign(valtenia.ComputationalGeometry.
-				Predicate.Orient2d_exact(new Point(vxx, vyy, 0), new Point(vzz, vww, 0), new Point(endX, endY, 0)));
+				Predicate.Orient2d_exact(new Point(originX, originY, 0), new Point(secondX, secondY, 0), new Point(endX, endY, 0)));
 			if (orientation2 == 0) { is_On_Edge = true; }
 
 			// Endpoints on the same side of the line cannot be crossed; two zero orientations,
@@ -139,13 +139,13 @@ namespace App.Visibility
 			}
 
 			double x1 = endX - startX;
-			double y1 = vyy - startY;
+			double y1 = originY - startY;
 
 			double x2 = endY - startY;
-			double y2 = vxx - startX;
+			double y2 = originX - startX;
 
-			double x3 = vzz - vxx;
-			double y3 = vww - vyy;
+			double x3 = secondX - originX;
+			double y3 = secondY - originY;
 
 			double denominator = x2 * x3 - x1 * y3;
 			if (Math.Abs(denominator) < double.Epsilon)
@@ -171,37 +171,37 @@ namespace App.Visibility
 		internal bool HitsEdge(Edge edge, ref bool is_On_Edge)
 		{
 			is_On_Edge = false;
-			double vxx = origin.X;
-			double vyy = origin.Y;
+			double originX = origin.X;
+			double originY = origin.Y;
 			double startX = edge.StartPoint.X;
 			double startY = edge.StartPoint.Y;
 			double endX = edge.EndPoint.X;
 			double endY = edge.EndPoint.Y;
 
 			// if vector crosses segment endpoint.
-			if (Math.Abs(startY - vyy) < 1e-9 || Math.Abs(endY - vyy) < 1e-9)
+			if (Math.Abs(startY - originY) < 1e-9 || Math.Abs(endY - originY) < 1e-9)
 			{
 				is_On_Edge = true;
 			}
 
 			// segment is under point, or over point, there is no intersection.
-			if (startY > vyy && endY > vyy)
+			if (startY > originY && endY > originY)
 			{
 				return false;
 			}
-			if (startY < vyy && endY < vyy)
+			if (startY < originY && endY < originY)
 			{
 				return false;
 			}
 
 			// segment is in the right of point, there is no intersection.
-			if (startX > vxx && endX > vxx)
+			if (startX > originX && endX > originX)
 			{
 				return false;
 			}
 
 			// segment is in the left of point, there is intersection.
-			if (startX < vxx && endX < vxx)
+			if (startX < originX && endX < originX)
 			{
 				// An edge lying fully to the left of the origin and spanning its height must cross
 				// the leftward ray.
@@ -221,7 +221,7 @@ namespace App.Visibility
 
 			// cross is the X distance from the edge's point at the origin's height to the origin;
 			// a positive value means that point lies left of the origin.
-			double cross = vxx - startX - dx / dy * (vyy - startY);
+			double cross = originX - startX - dx / dy * (originY - startY);
 
 			// A crossing at or right of the origin is flagged as on the edge, even though only a
 			// positive cross counts as a hit.
@@ -233,7 +233,7 @@ namespace App.Visibility
 			return cross > 0;
 		}
 
-		internal double ReachDistance(Edge edge)
+		internal double IntersectsExact(Edge edge)
 		{
 			double roughDis = Math.Max(origin.DistanceTo(edge.StartPoint),
 									   Origin().DistanceTo(edge.EndPoint));

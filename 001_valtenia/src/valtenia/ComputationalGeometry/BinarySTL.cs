@@ -109,9 +109,7 @@ namespace valtenia.ComputationalGeometry {
                             if (NegativeCoordinates(t))
                                 HasNegativeCoordinates = true;
 
-                            // ConsistentNormals returns true when the stored normal differs from
-                            // the one derived from the vertices, and that result sets this flag.
-                            if (ConsistentNormals(t, n))
+                            if (InconsistentNormals(t, n))
                                 HasInconsitentNormals = true;
 
                             // if all was ok, push the triangle into the triangle list
@@ -236,7 +234,7 @@ namespace valtenia.ComputationalGeometry {
         /// throws. It returns false only when they compare equal.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ConsistentNormals(Triangle t, Vector3d normalVector)
+        private bool InconsistentNormals(Triangle t, Vector3d normalVector)
         {
             try
             {

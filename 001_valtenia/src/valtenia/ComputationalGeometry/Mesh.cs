@@ -150,22 +150,22 @@ namespace valtenia.ComputationalGeometry
                     if (it2 < 0) throw new Exception("Vertex 2 of a triangle is not included in the mesh vertex list!");
                     if (it3 < 0) throw new Exception("Vertex 3 of a triangle is not included in the mesh vertex list!");
                     
-                    MeshTriangle com = new MeshTriangle(it1, it2, it3);
+                    MeshTriangle meshTriangle = new MeshTriangle(it1, it2, it3);
                     
                     // Exclude degenerated triangles unless they are requested. Rounding may
                     // make vertices of a triangle coincide.
-                    if ( includeDegenerateTriangles || !com.IsDegenerate())
+                    if ( includeDegenerateTriangles || !meshTriangle.IsDegenerate())
                     {
                         // Triangles are equal when their vertex indices are equal, so a triangle
                         // repeated in the input is stored once. Its repeat is silently skipped and
                         // adds no second incidence or adjacency.
-                        if ( ! _meshTriangles.ContainsKey(com)) 
+                        if ( ! _meshTriangles.ContainsKey(meshTriangle)) 
                         {
                             // Add a triangle to the list of mesh triangles
-                            UpdateMeshTriangleNormalVector(com);
-                            _meshVertices[it1].IncidentTriangles.Add(com);
-                            _meshVertices[it2].IncidentTriangles.Add(com);
-                            _meshVertices[it3].IncidentTriangles.Add(com);
+                            UpdateMeshTriangleNormalVector(meshTriangle);
+                            _meshVertices[it1].IncidentTriangles.Add(meshTriangle);
+                            _meshVertices[it2].IncidentTriangles.Add(meshTriangle);
+                            _meshVertices[it3].IncidentTriangles.Add(meshTriangle);
 
                             // Add edges specific to this mesh triangle (either new mesh edges or references to existing ones)
                             MeshEdge meshEdge12 = _meshEdges.Add(new MeshEdge(it1, it2));
@@ -173,17 +173,17 @@ namespace valtenia.ComputationalGeometry
                             MeshEdge meshEdge31 = _meshEdges.Add(new MeshEdge(it3, it1));
 
                             // Add the triangle to the edges' lists of adjacent triangles
-                            meshEdge12.AdjacentTriangles.Add(com);
-                            meshEdge23.AdjacentTriangles.Add(com);
-                            meshEdge31.AdjacentTriangles.Add(com);
+                            meshEdge12.AdjacentTriangles.Add(meshTriangle);
+                            meshEdge23.AdjacentTriangles.Add(meshTriangle);
+                            meshEdge31.AdjacentTriangles.Add(meshTriangle);
 
                             // Give the triangle a list of edge references
-                            com.MeshEdges[0] = meshEdge12;
-                            com.MeshEdges[1] = meshEdge23;
-                            com.MeshEdges[2] = meshEdge31;
+                            meshTriangle.MeshEdges[0] = meshEdge12;
+                            meshTriangle.MeshEdges[1] = meshEdge23;
+                            meshTriangle.MeshEdges[2] = meshEdge31;
 
                             // Add our specially constructed triangle to the mesh triangle data
-                            _meshTriangles.Add(com);
+                            _meshTriangles.Add(meshTriangle);
 
                         }
                     }
@@ -689,10 +689,10 @@ namespace valtenia.ComputationalGeometry
             // Angle of normal triangles to indicate smallest error in distortion of shape.
             List<MeshTriangle> faces = edge.AdjacentTriangles;
             int numFaces = faces.Count; 
-            int numStartIndentTriangles = start.IncidentTriangles.Count;
-            int numEndIndentTriangles = end.IncidentTriangles.Count;
+            int numStartIncidentTriangles = start.IncidentTriangles.Count;
+            int numEndIncidentTriangles = end.IncidentTriangles.Count;
             double maxCurvatureStart = 0.0;
-            for (int i = 0; i < numStartIndentTriangles; i++)
+            for (int i = 0; i < numStartIncidentTriangles; i++)
             {
                 // The minimum starts at 1.0, the largest value the term can reach. An edge with no
                 // adjacent faces therefore scores 1.0 for every incident triangle.
@@ -711,7 +711,7 @@ namespace valtenia.ComputationalGeometry
             }
 
             double maxCurvatureEnd = 0.0;
-            for (int i = 0; i < numEndIndentTriangles; i++)
+            for (int i = 0; i < numEndIncidentTriangles; i++)
             {
                 double localMinimalCurvature = 1.0;
                 Vector3d normalEnd = end.IncidentTriangles[i].NormalVector;

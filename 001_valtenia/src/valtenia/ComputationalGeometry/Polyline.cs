@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using cVector = valtenia.VectorGeometry.Vector3d;
 using RayCrossingCounter = App.Visibility.Ray;
 
 using System.ComponentModel;
@@ -35,12 +34,12 @@ namespace valtenia.ComputationalGeometry {
         /// closed path yields its first point twice, at both ends.
         /// </summary>
         public PointSet GetVertices() {
-            PointSet p0 = new PointSet();
+            PointSet vertices = new PointSet();
             for (int i = 0; i < Count; i++) {
-                p0.Add(this[i].StartPoint);
+                vertices.Add(this[i].StartPoint);
             }
-            p0.Add(this[Count - 1].EndPoint);
-            return p0;
+            vertices.Add(this[Count - 1].EndPoint);
+            return vertices;
         }
         public bool Contains(Point p) {
             if (!IsClosed()) {
@@ -49,10 +48,10 @@ namespace valtenia.ComputationalGeometry {
             int intersections = 0;
             int badRays = 0;
             // Ray casting along +X: an odd number of crossings means inside.
-            RayCrossingCounter ray = new RayCrossingCounter(p, new cVector(1, 0, 0));
+            RayCrossingCounter ray = new RayCrossingCounter(p, new Vector3d(1, 0, 0));
             for (int i = 0; i < Count; i++) {
-                double r = ray.ReachDistance(this[i]);
-                // ReachDistance result 1 counts a crossing and 2 ends the test with false; 0 either
+                double r = ray.IntersectsExact(this[i]);
+                // IntersectsExact result 1 counts a crossing and 2 ends the test with false; 0 either
                 // puts p on the edge or forces a new ray.
                 if (r == 1) {
                     intersections++;
@@ -66,7 +65,7 @@ namespace valtenia.ComputationalGeometry {
                     }
                     // The ray is retried in a random direction and the scan restarts from the
                     // first edge, since crossings counted so far belong to the old ray.
-                    ray.SetDirection(cVector.RandomVector());
+                    ray.SetDirection(Vector3d.RandomVector());
                     // Set to -1 so the loop increment brings it back to edge 0.
                     i = -1;
                     intersections = 0;
@@ -98,9 +97,9 @@ namespace valtenia.ComputationalGeometry {
                 Point p = verts[v];
                 int intersections = 0;
                 int badRays = 0;
-                RayCrossingCounter ray = new RayCrossingCounter(p, new cVector(1, 0, 0));
+                RayCrossingCounter ray = new RayCrossingCounter(p, new Vector3d(1, 0, 0));
                 for (int i = 0; i < Count; i++) {
-                    double r = ray.ReachDistance(this[i]);
+                    double r = ray.IntersectsExact(this[i]);
                     if (r == 1) {
                         intersections++;
                     }
@@ -111,7 +110,7 @@ namespace valtenia.ComputationalGeometry {
                         if (this[i].Contains(p)) {
                             return false;
                         }
-                        ray.SetDirection(cVector.RandomVector());
+                        ray.SetDirection(Vector3d.RandomVector());
                         i = -1;
                         intersections = 0;
                         badRays++;
@@ -131,9 +130,9 @@ namespace valtenia.ComputationalGeometry {
                 Point p = verts2[v];
                 int intersections = 0;
                 int badRays = 0;
-                RayCrossingCounter ray = new RayCrossingCounter(p, new cVector(1, 0, 0));
+                RayCrossingCounter ray = new RayCrossingCounter(p, new Vector3d(1, 0, 0));
                 for (int i = 0; i < polyline.Count; i++) {
-                    double r = ray.ReachDistance(polyline[i]);
+                    double r = ray.IntersectsExact(polyline[i]);
                     if (r == 1) {
                         intersections++;
                     }
@@ -144,7 +143,7 @@ namespace valtenia.ComputationalGeometry {
                         if (polyline[i].Contains(p)) {
                             return false;
                         }
-                        ray.SetDirection(cVector.RandomVector());
+                        ray.SetDirection(Vector3d.RandomVector());
                         i = -1;
                         intersections = 0;
                         badRays++;
@@ -174,11 +173,11 @@ namespace valtenia.ComputationalGeometry {
             // other's edge lookup.
             unorderedEdgesStarts = new EndpointEdgeMap();
             for (int e = 0; e < unorderedEdges.Count; e++) {
-                Edge ege = unorderedEdges[e];
+                Edge edge = unorderedEdges[e];
                 // Rounding mutates the caller's edges so shared endpoints compare equal when
                 // looked up in the map.
-                ege.Round(relevantDecimals);
-                unorderedEdgesStarts.AddEdge(ege);
+                edge.Round(relevantDecimals);
+                unorderedEdgesStarts.AddEdge(edge);
             }
             for (int e = 0; e < unorderedEdges.Count; e++) {
                 // Edges still IN have not been placed in a polyline yet; the cycle walks flip
@@ -239,14 +238,14 @@ namespace valtenia.ComputationalGeometry {
             result.Add(vertices[0]);
             int k = 0, w = 1;
             while (k < vertices.Count) {
-                bool atp = true;
-                while (atp) {
+                bool allWithinEpsilon = true;
+                while (allWithinEpsilon) {
                     // Candidate chord from vertex k to k+w+1; every vertex in between must lie
                     // within epsilon of it.
                     Edge e = new Edge(vertices[k], vertices[k + w + 1]);
                     for (int i = k + 1; i < k + w + 1; i++) {
                         if (vertices[i].DistanceTo(e) > epsilon) {
-                            atp = false;
+                            allWithinEpsilon = false;
                             // The last vertex that still fitted becomes the new anchor and the
                             // window restarts at 1.
                             k = k + w;
@@ -255,7 +254,7 @@ namespace valtenia.ComputationalGeometry {
                             break;
                         }
                     }
-                    if (atp) {
+                    if (allWithinEpsilon) {
                         w++;
                     }
                     // Once the window reaches the final vertex, the kept points are rebuilt into

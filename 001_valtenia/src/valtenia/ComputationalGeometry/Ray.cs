@@ -201,16 +201,16 @@ namespace valtenia.ComputationalGeometry
             {
                 return true;
             }
-            double m_red = p2x - p1x;
-            double m_blue = p2y - p1y;
-            if (Math.Abs(m_blue) < 1e-9)
+            double dx = p2x - p1x;
+            double dy = p2y - p1y;
+            if (Math.Abs(dy) < 1e-9)
             {
                 isStartOrEndPoint = true;
                 return true;
             }
             // test is qx minus the edge's x at height qy; a positive value means the crossing lies
             // to the left of the start point.
-            double test = qx - p1x - ((m_red / m_blue) * (qy - p1y));
+            double test = qx - p1x - ((dx / dy) * (qy - p1y));
             if (Math.Abs(test) < 1e-9)
             {
                 isStartOrEndPoint = true;
