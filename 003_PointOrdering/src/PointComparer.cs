@@ -6,19 +6,16 @@ namespace PointOrdering
 {
 	[System.ComponentModel.LicenseProviderAttribute(typeof(PointComparerLicenseProvider))]
 	internal class PointComparer : System.Collections.IComparer, IComparer<valtenia.VectorGeometry.Point> {
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		int System.Collections.IComparer.Compare(object a, object b) {
 			valtenia.VectorGeometry.Point first = (valtenia.VectorGeometry.Point)a;
 			valtenia.VectorGeometry.Point second = (valtenia.VectorGeometry.Point)b;
 			// Order is X, then Z, then Y. NaN never equals itself, so CompareTo decides and places
 			// it first.
 			if (first.X != second.X) {
-				double firstX = first.X;
-				return firstX.CompareTo(second.X);
+				return first.X.CompareTo(second.X);
 			}
 			if (first.Z != second.Z) {
-				double firstZ = first.Z;
-				return firstZ.CompareTo(second.Z);
+				return first.Z.CompareTo(second.Z);
 			}
 			return first.Y.CompareTo(second.Y);
 		}
@@ -28,7 +25,6 @@ namespace PointOrdering
 			return ((System.Collections.IComparer)this).Compare(a, b);
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public PointComparer() {
 			// Throws LicenseException unless the provider grants a licence, so no sorter exists
 			// without one.

@@ -1,7 +1,6 @@
 namespace RobustPredicates
 {
     using System.ComponentModel;
-    using System.Runtime.CompilerServices;
     
     [LicenseProvider(typeof(LicenseProviders.MeshLicenseProvider))]
     internal class PredicateBounds
@@ -26,7 +25,6 @@ namespace RobustPredicates
 
         internal static double InSphereBoundB;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static PredicateBounds()
         {
             // Every bound starts at one until ComputeErrorBounds runs.
@@ -42,7 +40,6 @@ namespace RobustPredicates
             InSphereBoundB = 1.0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PredicateBounds()
         {
             LicenseManager.Validate(typeof(PredicateBounds));
@@ -51,7 +48,6 @@ namespace RobustPredicates
         /// <summary>
         /// Computes the machine epsilon and the error bounds of the geometric predicates.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ComputeErrorBounds()
         {
             // The loop halves epsilon until adding it to one no longer changes the sum, or the sum
@@ -84,7 +80,7 @@ namespace RobustPredicates
             // held in epsilon.
             MachineEpsilon = MachineEpsilon + 1.0;
             
-            // Stage 2: Calculate error bounds for several routines.
+            // Calculate error bounds for several routines.
             Orient2dBoundA = (3.0 + (8.0 * epsilon)) * epsilon;
             InCircleBoundB = (7.0 + (56.0 * epsilon)) * epsilon;
             Orient3dBoundA = (3.0 + (16.0 * epsilon)) * epsilon;

@@ -2,7 +2,6 @@ namespace Tetrahedra {
     using valtenia.VectorGeometry;
     using System;
     using System.ComponentModel;
-    using System.Runtime.CompilerServices;
 
     // A tetrahedron given by its four vertices, providing its volume and
     // its centroid.
@@ -12,7 +11,6 @@ namespace Tetrahedra {
         internal Point Vertex2;
         internal Point Vertex3;
         internal Point Vertex4;
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal Tetrahedron(Point vertex1, Point vertex2, Point vertex3, Point vertex4) {
             // LicenseManager.Validate runs before any vertex is assigned, so a licence failure
             // leaves nothing half-built.
@@ -22,23 +20,14 @@ namespace Tetrahedra {
             Vertex3 = vertex3;
             Vertex4 = vertex4;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal Point GetVertex1() { return Vertex1; }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SetVertex1(Point value) { Vertex1 = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal Point GetVertex2() { return Vertex2; }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SetVertex2(Point value) { Vertex2 = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal Point GetVertex3() { return Vertex3; }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SetVertex3(Point value) { Vertex3 = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal Point GetVertex4() { return Vertex4; }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SetVertex4(Point value) { Vertex4 = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal double ComputeVolume() {
             // Edges run from Vertex4 to the other three vertices, and one sixth of their triple
             // product is the volume. For example, (1,0,0), (0,1,0) and (0,0,1) with Vertex4 at the
@@ -52,15 +41,13 @@ namespace Tetrahedra {
             return Math.Abs(
                 Vector3d.Triple(edgeA, edgeB, edgeC) / 6d);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal Point Centroid() {
             // The centroid is the plain mean of the four vertices. For example, (0,0,0), (4,0,0),
             // (0,4,0) and (0,0,4) give (1,1,1).
             double x = Vertex1.X + Vertex2.X + Vertex3.X + Vertex4.X;
             double y = Vertex1.Y + Vertex2.Y + Vertex3.Y + Vertex4.Y;
             double z = Vertex1.Z + Vertex2.Z + Vertex3.Z + Vertex4.Z;
-            Point result = new Point(0.25 * x, 0.25 * y, 0.25 * z);
-            return result;
+            return new Point(0.25 * x, 0.25 * y, 0.25 * z);
         }
     }
 }

@@ -4,7 +4,6 @@ namespace valtenia.ComputationalGeometry {
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.IO;
-    using System.Runtime.CompilerServices;
     using System.Text;
     using valtenia.VectorGeometry;
 
@@ -40,7 +39,6 @@ namespace valtenia.ComputationalGeometry {
         // Exceptions are thrown for I/O-related causes (file not found, access denied)
         // or for an invalid header record.
         // Triangles that cannot be constructed are counted as degenerate.
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Read(string fileName)
         {
             // open file; ASCII takes the header as 80 characters from 80 bytes, whatever they are
@@ -137,7 +135,6 @@ namespace valtenia.ComputationalGeometry {
         // are simply pushed to the stream without manipulation.
         // Note that in the case that Colors.Count < Triangles.Count, the Write
         // method writes a default color for all remaining triangles.
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Write(string fileName)
         {
             // StlHeader requires exactly 80 characters, so the text is padded. Being ASCII, the 80
@@ -214,7 +211,6 @@ namespace valtenia.ComputationalGeometry {
         /// Returns true if any single component of any vertex is below zero. Zero does not count,
         /// and a NaN component never triggers it because comparisons with NaN are false.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool NegativeCoordinates(Triangle t)
         {
             // check if the triangle vertex coords are negative, which can be a valid
@@ -233,7 +229,6 @@ namespace valtenia.ComputationalGeometry {
         /// Returns true when the two normals differ after normalization or when normalization
         /// throws. It returns false only when they compare equal.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool InconsistentNormals(Triangle t, Vector3d normalVector)
         {
             try
@@ -260,7 +255,6 @@ namespace valtenia.ComputationalGeometry {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BinarySTL()
         {
             // LicenseManager.Validate throws LicenseException before the lists exist when no valid
@@ -279,7 +273,6 @@ namespace valtenia.ComputationalGeometry {
             internal String HeaderText;
             internal char[] HeaderChars;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             internal StlHeader(char[] c) {
                 LicenseManager.Validate(typeof(StlHeader));
                 HeaderText = "";
@@ -295,7 +288,6 @@ namespace valtenia.ComputationalGeometry {
                     HeaderText += c[i].ToString();
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             internal StlHeader(String s) {
                 LicenseManager.Validate(typeof(StlHeader));
                 HeaderText = "";
@@ -320,7 +312,6 @@ namespace valtenia.ComputationalGeometry {
             public byte A;
             public bool IsValid;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public STLColor()
             {
                 LicenseManager.Validate(typeof(STLColor));
@@ -330,7 +321,6 @@ namespace valtenia.ComputationalGeometry {
                 IsValid = true;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public STLColor(byte R, byte G, byte B)
             {
                 LicenseManager.Validate(typeof(STLColor));
@@ -362,7 +352,6 @@ namespace valtenia.ComputationalGeometry {
             // Bit 14 :     -> B[4]
             // Bit 15 : MSB -> Valid
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public STLColor(UInt16 colorAttribute, ColorEncoding colorEncodingMethod)
             {
                 LicenseManager.Validate(typeof(STLColor));
@@ -411,7 +400,6 @@ namespace valtenia.ComputationalGeometry {
                 }
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public byte[] ToBytes(ColorEncoding colorEncodingMethod)
             {
                 BitArray rBits, gBits, bBits;
@@ -477,7 +465,6 @@ namespace valtenia.ComputationalGeometry {
                 return result;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public override string ToString()
             {
                 return "STLColor(R=" + R.ToString()

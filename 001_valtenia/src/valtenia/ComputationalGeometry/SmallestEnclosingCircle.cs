@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using valtenia.VectorGeometry;
 namespace valtenia.ComputationalGeometry
 {
@@ -13,14 +12,12 @@ namespace valtenia.ComputationalGeometry
         /// Both constructors validate the license before any state is set. Z is ignored throughout,
         /// and every circle lies in a plane with normal +Z.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SmallestEnclosingCircle()
         {
             System.ComponentModel.LicenseManager.Validate(
                     typeof(SmallestEnclosingCircle));
             normal = new Vector3d(0.0, 0.0, 1.0);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SmallestEnclosingCircle(valtenia.VectorGeometry.PointSet pointSet)
         {
             System.ComponentModel.LicenseManager.Validate(
@@ -36,11 +33,11 @@ namespace valtenia.ComputationalGeometry
         
         public valtenia.VectorGeometry.PointSet InitialPoints
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get
+            get
             {
                 return points;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]set
+            set
             {
                 points = value;
             }
@@ -51,7 +48,6 @@ namespace valtenia.ComputationalGeometry
         /// <returns>
         /// The smallest enclosing circle of a point set.
         /// </returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Circle ComputeCircle()
         {
             // The point set is shuffled in place, so the caller's own PointSet is reordered. The
@@ -115,7 +111,6 @@ namespace valtenia.ComputationalGeometry
         /// boundary. It starts from the diameter between points[0] and boundaryPoint, which is why
         /// the loop begins at 1.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Circle ComputeCircleWithPoint(
             int count, Point boundaryPoint)
         {
@@ -164,7 +159,6 @@ namespace valtenia.ComputationalGeometry
         /// Finds the smallest circle that encloses points[0..count-1] and has both given points on
         /// its boundary. It starts from their diameter circle.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Circle ComputeCircleWithTwoPoints(
             int count, Point firstPoint, Point secondPoint)
             {
