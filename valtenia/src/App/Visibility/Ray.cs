@@ -106,9 +106,9 @@ namespace App.Visibility
 			return new Point(xCross, yCross, 0);
 		}
 
-		internal bool IntersectsSegment(Edge edge, ref bool is_On_Edge)
+		internal bool IntersectsSegment(Edge edge, ref bool isOnEdge)
 		{
-			is_On_Edge = false;
+			isOnEdge = false;
 
 			double originX = origin.X;
 			double originY = origin.Y;
@@ -123,13 +123,13 @@ namespace App.Visibility
 			// if vector crosses segment endpoint.
 			int orientation1 = Math.Sign(valtenia.ComputationalGeometry.
 				Predicate.Orient2d_exact(new Point(originX, originY, 0), new Point(secondX, secondY, 0), new Point(startX, startY, 0)));
-			// An endpoint that lies on the ray's supporting line is reported through is_On_Edge,
+			// An endpoint that lies on the ray's supporting line is reported through isOnEdge,
 			// but the test below still continues.
-			if (orientation1 == 0) { is_On_Edge = true; }
+			if (orientation1 == 0) { isOnEdge = true; }
 
 			int orientation2 = Math.Sign(valtenia.ComputationalGeometry.
 				Predicate.Orient2d_exact(new Point(originX, originY, 0), new Point(secondX, secondY, 0), new Point(endX, endY, 0)));
-			if (orientation2 == 0) { is_On_Edge = true; }
+			if (orientation2 == 0) { isOnEdge = true; }
 
 			// Endpoints on the same side of the line cannot be crossed; two zero orientations,
 			// from a collinear edge, also end here.
@@ -165,12 +165,12 @@ namespace App.Visibility
 
 		/// <summary>
 		/// Returns true if a horizontal ray from the origin towards negative X crosses the edge.
-		/// is_On_Edge is set when an edge endpoint lies at the origin's height,
+		/// isOnEdge is set when an edge endpoint lies at the origin's height,
 		/// when the edge is horizontal, or when the crossing is at or right of the origin.
 		/// </summary>
-		internal bool HitsEdge(Edge edge, ref bool is_On_Edge)
+		internal bool HitsEdge(Edge edge, ref bool isOnEdge)
 		{
-			is_On_Edge = false;
+			isOnEdge = false;
 			double originX = origin.X;
 			double originY = origin.Y;
 			double startX = edge.StartPoint.X;
@@ -181,7 +181,7 @@ namespace App.Visibility
 			// if vector crosses segment endpoint.
 			if (Math.Abs(startY - originY) < 1e-9 || Math.Abs(endY - originY) < 1e-9)
 			{
-				is_On_Edge = true;
+				isOnEdge = true;
 			}
 
 			// segment is under point, or over point, there is no intersection.
@@ -215,7 +215,7 @@ namespace App.Visibility
 			// if vertical to y axis.
 			if (Math.Abs(dy) < 1e-9)
 			{
-				is_On_Edge = true;
+				isOnEdge = true;
 				return true;
 			}
 
@@ -227,7 +227,7 @@ namespace App.Visibility
 			// positive cross counts as a hit.
 			if (cross < 1e-9)
 			{
-				is_On_Edge = true;
+				isOnEdge = true;
 			}
 
 			return cross > 0;
